@@ -59,6 +59,7 @@ namespace Connections
             }
             catch (Exception e)
             {
+                Console.WriteLine("Exception wrt " + e.Message);
                 fManagementGroupConnect = -1;
             }
         }
@@ -121,7 +122,7 @@ namespace Connections
                     }
                 }
                 // Logs are fetched only when the class lookup returns a value. GetMonitoringClass
-                // throws rather than returning null when no class matches.
+                // returns null when no class matches.
                 GetBMCLogs(bmcIPList);
             }
         }
@@ -158,6 +159,7 @@ namespace Connections
                     // block once the redirected pipe buffer fills.
                     string output = exprocess.StandardOutput.ReadToEnd();
                     exprocess.WaitForExit();
+                    exprocess.Close();
 
                     // The log is opened in append mode, so every run adds lines after earlier
                     // ones. It is opened once per address and closed after that address's output
@@ -207,7 +209,8 @@ namespace Connections
             ReadOnlyCollection<MonitoringClass> monitoringClassCollection = m_managementGroup.GetMonitoringClasses(className);
             if (monitoringClassCollection.Count == 0)
             {
-                throw new ApplicationException("Failed to find monitoring class " + className);
+                Console.WriteLine("Failed to find monitoring class " + className);
+                return null;
             }
             return monitoringClassCollection[0];
         }

@@ -61,8 +61,8 @@ namespace Connections.Tests
         [Fact]
         public void WritesNoLogWhenAJobCannotStart()
         {
-            Assert.Equal("", Run(null));
-            Assert.Contains("Failed to find monitoring class Torritix.Connections.ServerBMC", Run("class|Other|BMCIPAddress\n"));
+            Assert.Equal("Exception wrt Management server localhost cannot be reached\n", Run(null));
+            Assert.Equal("Failed to find monitoring class Torritix.Connections.ServerBMC\n", Run("class|Other|BMCIPAddress\n"));
             Assert.Equal("BMC Management Utility is not installed\n", Run(ServerBMC, installed: false));
             Assert.False(File.Exists(Log));
         }
