@@ -152,7 +152,7 @@ namespace Connections
                     // The install path is used as a plain prefix, so it must end with a path
                     // separator for this file name to resolve.
                     exprocess.StartInfo.FileName = bmuPath + @"bmc\ipmitool.exe";
-                    exprocess.StartInfo.Arguments = "-I lanp -H " + bmcIP + " -U root -P PASSWORD_PLACEHOLDER sel list";
+                    exprocess.StartInfo.Arguments = "-I lanplus -H " + bmcIP + " -U root -P PASSWORD_PLACEHOLDER sel list";
                     exprocess.StartInfo.UseShellExecute = false;
                     exprocess.Start();
                     // Standard output is read to the end before WaitForExit; waiting first can
