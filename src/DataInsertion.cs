@@ -167,18 +167,18 @@ namespace Connections
                     TextWriter tw = new StreamWriter("c:\\TorritixReports\\dellbmc.log", true);
                     // Splitting on '\n' alone leaves a trailing '\r' on CRLF output, and that '\r'
                     // goes into the last kept field.
-                    string[] res = output.Split('\n');
-                    foreach (string res1 in res)
+                    string[] lines = output.Split('\n');
+                    foreach (string line in lines)
                     {
 
                         try
                         {
-                            string[] res1arry = res1.Split('|');
+                            string[] fields = line.Split('|');
                             // string.Join with start 3 and count 2 keeps the fourth and fifth
                             // '|'-separated fields, joined by ':'. A line with fewer than five
                             // fields throws ArgumentOutOfRangeException, which the surrounding
                             // catch swallows, so short or blank lines are skipped.
-                            string newval = string.Join(":", res1arry, 3, 2);
+                            string newval = string.Join(":", fields, 3, 2);
                             tw.WriteLine(bmcIP + " --- " + newval);
 
                         }
