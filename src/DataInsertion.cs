@@ -18,8 +18,8 @@ namespace Connections
     {
         public static void Main(string[] args)
         {
-            // All work happens inside the constructor; the instance is not used afterwards.
-            DataInsertion oDataInsertion = new DataInsertion("localhost");
+            // All work happens inside the constructor.
+            new DataInsertion("localhost");
         }
     }
 
@@ -28,7 +28,7 @@ namespace Connections
         private ManagementGroup m_managementGroup = null;
         MonitoringConnector m_monitoringConnector = null;
         
-        private ArrayList bmcIPList = new System.Collections.ArrayList();
+        private ArrayList bmcIPList = new ArrayList();
         private string bmuPath;
         int fManagementGroupConnect = 0;
 
@@ -68,7 +68,7 @@ namespace Connections
         {
             
             ConnectorFrameworkAdministration admin;
-            Guid connectorGuid = new System.Guid("6ed187f4-a6ea-ab4e-fb69-6535ff0beb04");
+            Guid connectorGuid = new Guid("6ed187f4-a6ea-ab4e-fb69-6535ff0beb04");
             admin = m_managementGroup.GetConnectorFrameworkAdministration();
             try
             {
@@ -182,7 +182,7 @@ namespace Connections
                             tw.WriteLine(bmcIP + " --- " + newval);
 
                         }
-                        catch (Exception re)
+                        catch (Exception)
                         {
                         
                         }
@@ -226,11 +226,9 @@ namespace Connections
                 // an empty return value.
                 strPath = hklm.GetValue("Install Path").ToString();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                {
-                    Console.WriteLine("BMC Management Utility is not installed");
-                }
+                Console.WriteLine("BMC Management Utility is not installed");
             }
             return strPath;
         }
